@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares no members of its own beyond RunEffect.
+/// </summary>
+public class CounterEffect : RunEffect
+{
+}
