@@ -28,6 +28,13 @@ public struct HeroHit
     public float Amount;
 }
 
+/// <summary>
+/// Raised once, when the hero's HP reaches 0.
+/// </summary>
+public struct HeroDied
+{
+}
+
 public struct LevelUp
 {
     public int Level;

@@ -1,0 +1,14 @@
+// Stand-in for Unity's Time: values EngineLoop sets each frame.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float timeScale = 1f;
+        public static float deltaTime { get; internal set; }
+        public static float unscaledDeltaTime { get; internal set; }
+        public static float time { get; internal set; }
+        public static float unscaledTime { get; internal set; }
+        public static float realtimeSinceStartup => unscaledTime;
+        public static int frameCount { get; internal set; }
+    }
+}
