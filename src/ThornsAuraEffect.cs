@@ -36,7 +36,7 @@ public class ThornsAuraEffect : RunEffect
     {
         // Only the visual is torn down; the damage loop runs from Tick, so there is nothing to
         // unhook.
-        if (visual != null) Destroy(visual);
+        if (visual != null) Object.Destroy(visual);
         visual = null;
         ringRenderer = null;
     }
