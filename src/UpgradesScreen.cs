@@ -20,7 +20,6 @@ public class UpgradesScreen
     UpgradesFrameView frame;
     GameObject rowPrefab;
     MetaCatalog catalog;
-    AchievementCatalog achievements;
     bool perksTabShown = true;
 
     MetaState Meta { get { return MetaState.Current; } }
@@ -29,7 +28,6 @@ public class UpgradesScreen
     {
         rowPrefab = Resources.Load<GameObject>("UI/Rows/UpgradeRow");
         catalog = Resources.Load<MetaCatalog>("MetaCatalog");
-        achievements = Resources.Load<AchievementCatalog>("AchievementCatalog");
 
         Transform panelTransform = MenuUiKit.FindDeep(canvasRoot, "UpgradesPanel");
         panel = panelTransform != null ? panelTransform.gameObject : null;
@@ -137,7 +135,7 @@ public class UpgradesScreen
 
             if (!unlocked)
             {
-                sub += $"\nОткроется за достижение «{AchievementName(perk.AchievementId)}»";
+                // The perk's description names the achievement that opens it.
                 label = "Закрыто"; interactable = false; action = null;
             }
             else if (!bought)
@@ -242,14 +240,6 @@ public class UpgradesScreen
             SaveSystem.Instance?.WriteSnapshot();
         }
         Refresh();
-    }
-
-    string AchievementName(string id)
-    {
-        if (achievements != null)
-            foreach (AchievementSO a in achievements.Achievements)
-                if (a != null && a.Id == id) return a.DisplayName;
-        return id;
     }
 
     static void Wire(Button button, UnityAction action)
