@@ -10,7 +10,7 @@ using UnityEngine;
 public class RunProgress : IDisposable
 {
     /// <summary>XP needed for level 1 → 2; each further level needs <see cref="XpGrowthPerLevel"/> more.</summary>
-    private const int FirstLevelXp = 5;
+    private const int FirstLevelXp = 2;
     private const int XpGrowthPerLevel = 3;
 
     private readonly RunContext ctx;
@@ -32,7 +32,7 @@ public class RunProgress : IDisposable
         EventBus.Subscribe(onEnemyDied);
     }
 
-    /// <summary>Level curve: 5, 8, 11, … XP.</summary>
+    /// <summary>Level curve: 2, 5, 8, … XP.</summary>
     private static int XpFor(int level) => FirstLevelXp + XpGrowthPerLevel * (level - 1);
 
     private void OnEnemyDied(EnemyDied e)
