@@ -30,7 +30,9 @@ public class RunTracker : IDisposable
     {
         ctx = context;
         onEnemyDied = _ => { if (HeroAlive) Kills++; };
-        onWaveStarted = e => { if (HeroAlive) Wave = e.Number; };
+        // Counted, not copied from the event: a resumed run keeps its wave while the spawner
+        // numbers its waves from 1 again.
+        onWaveStarted = _ => { if (HeroAlive) Wave++; };
         onWaveRest = _ => { if (HeroAlive) WavesCompleted++; };
         onFuelCollected = OnFuelCollected;
         EventBus.Subscribe(onEnemyDied);
