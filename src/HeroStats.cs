@@ -49,10 +49,4 @@ public class HeroStats
     {
         modifiers.Add(new Modifier { Stat = stat, Source = source, Type = type, Amount = amount });
     }
-
-    /// <summary>Removes every modifier of the given source; base values stay.</summary>
-    public void ClearSource(ModSource source)
-    {
-        modifiers.RemoveAll(m => m.Source == source);
-    }
 }

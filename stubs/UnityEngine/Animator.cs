@@ -20,7 +20,6 @@ namespace UnityEngine
         }
 
         public void SetFloat(int id, float value) => floats[id] = value;
-        public float GetFloat(int id) => floats.TryGetValue(id, out float v) ? v : 0f;
         public void SetTrigger(int id) => triggers.Add(id);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio: no sound device. An AudioSource records what it was asked to play.
+// Stand-in for Unity's audio: no sound device. An AudioSource plays nothing.
 namespace UnityEngine
 {
     public sealed class AudioClip : Object { }
@@ -7,18 +7,9 @@ namespace UnityEngine
     {
         public bool playOnAwake { get; set; } = true;
 
-        /// <summary>Stand-in only: the last clip PlayOneShot played, its volume, and how many it played.</summary>
-        public AudioClip lastOneShotClip { get; private set; }
-        public float lastOneShotVolume { get; private set; }
-        public int oneShotCount { get; private set; }
-
-        /// <summary>A null clip plays nothing.</summary>
+        /// <summary>There is no sound device: nothing is heard.</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
-            if (clip == null) return;
-            lastOneShotClip = clip;
-            lastOneShotVolume = volumeScale;
-            oneShotCount++;
         }
     }
 }

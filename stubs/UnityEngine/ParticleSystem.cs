@@ -1,7 +1,6 @@
 // Stand-in for Unity's ParticleSystem: nothing is simulated or drawn. The modules hold the values
-// the game sets; live particles are counted: Emit adds them, emission over time adds them while
-// playing, and each expires after its start lifetime (scaled game time), so particleCount shows a
-// burst and its fade.
+// the game sets; live particles are counted: Emit adds them and each expires after its start
+// lifetime (scaled game time), so particleCount shows a burst and its fade.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -173,125 +172,48 @@ namespace UnityEngine
         /// <summary>The game-time at which each live particle dies.</summary>
         readonly List<float> deaths = new List<float>();
         readonly System.Random rng = new System.Random(1);
-        bool playing;
-        float lastTime;
-        float emitCarry;
-
-        public bool isPlaying => playing;
 
         public int particleCount
         {
-            get { Advance(); return deaths.Count; }
+            get { deaths.RemoveAll(d => d <= Time.time); return deaths.Count; }
         }
 
+        /// <summary>Nothing is simulated: only what Emit adds is counted.</summary>
         public void Play(bool withChildren = true)
         {
-            foreach (ParticleSystem ps in Systems(withChildren))
-            {
-                ps.Advance();
-                ps.playing = true;
-            }
         }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
-            foreach (ParticleSystem ps in Systems(withChildren))
-            {
-                ps.Advance();
-                ps.playing = false;
-                ps.emitCarry = 0f;
-                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.deaths.Clear();
-            }
+            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) Clear(withChildren);
         }
 
         public void Clear(bool withChildren = true)
         {
-            foreach (ParticleSystem ps in Systems(withChildren))
-            {
-                ps.Advance();
+            foreach (ParticleSystem ps in withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this })
                 ps.deaths.Clear();
-            }
         }
 
-        /// <summary>Emits count particles with the main module's start values.</summary>
+        /// <summary>Emits count particles with the main module's start lifetime.</summary>
         public void Emit(int count)
         {
-            Advance();
-            for (int i = 0; i < count; i++) Add(Time.time, SampleLifetime());
+            for (int i = 0; i < count; i++) Add(SampleLifetime());
         }
 
         /// <summary>Emits count particles; a lifetime set in emitParams overrides the main module's.</summary>
         public void Emit(EmitParams emitParams, int count)
         {
-            Advance();
-            for (int i = 0; i < count; i++)
-                Add(Time.time, emitParams.HasLifetime ? emitParams.startLifetime : SampleLifetime());
+            for (int i = 0; i < count; i++) Add(emitParams.HasLifetime ? emitParams.startLifetime : SampleLifetime());
         }
 
-        // Awake/OnEnable/OnDisable are delivered by the engine loop as to any component.
-        void OnEnable()
-        {
-            lastTime = Time.time;
-            if (main.playOnAwake) Play(false);
-        }
-
-        void OnDisable()
-        {
-            playing = false;
-            deaths.Clear();
-            emitCarry = 0f;
-        }
-
-        IEnumerable<ParticleSystem> Systems(bool withChildren) =>
-            withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
-
-        float MaxLifetime()
-        {
-            MinMaxCurve c = main.startLifetime;
-            return c.mode == ParticleSystemCurveMode.TwoConstants ? Mathf.Max(c.constantMin, c.constantMax) : c.Evaluate(0f, 1f);
-        }
+        // Delivered by the engine loop as to any component.
+        void OnDisable() => deaths.Clear();
 
         float SampleLifetime() => main.startLifetime.Evaluate(0f, (float)rng.NextDouble());
 
-        void Add(float birth, float lifetime)
+        void Add(float lifetime)
         {
-            if (deaths.Count >= main.maxParticles) return;
-            deaths.Add(birth + lifetime);
-        }
-
-        /// <summary>Brings the particles up to the current game time: rate-over-time emission while
-        /// playing, then the dead ones removed.</summary>
-        void Advance()
-        {
-            float now = Time.time;
-            if (now < lastTime)
-            {
-                // The clock was reset (a new run of the engine): nothing alive carries over.
-                deaths.Clear();
-                emitCarry = 0f;
-                lastTime = now;
-            }
-            if (playing && emission.enabled && now > lastTime)
-            {
-                float rate = emission.rateOverTime.Evaluate(0f, (float)rng.NextDouble());
-                if (rate > 0f)
-                {
-                    float step = 1f / rate;
-                    float t = lastTime + (1f - emitCarry) * step;
-                    // Particles born before the longest lifetime ago are dead by now: skip them.
-                    float horizon = now - MaxLifetime();
-                    if (t < horizon) t += Mathf.Ceil((horizon - t) / step) * step;
-                    while (t <= now)
-                    {
-                        deaths.RemoveAll(d => d <= t);
-                        Add(t, SampleLifetime());
-                        t += step;
-                    }
-                    emitCarry = 1f - (t - now) / step;
-                }
-            }
-            lastTime = now;
-            deaths.RemoveAll(d => d <= now);
+            if (deaths.Count < main.maxParticles) deaths.Add(Time.time + lifetime);
         }
     }
 }

@@ -82,7 +82,6 @@ namespace UnityEngine
         public bool HasProperty(string name) => true;
 
         public void SetColor(string name, Color value) => values.colors[Shader.PropertyToID(name)] = value;
-        public Color GetColor(string name) => values.colors.TryGetValue(Shader.PropertyToID(name), out Color c) ? c : default;
         public void SetFloat(string name, float value) => values.floats[Shader.PropertyToID(name)] = value;
         public void SetInt(string name, int value) => SetFloat(name, value);
         public void SetTexture(string name, Texture value) => values.textures[Shader.PropertyToID(name)] = value;
@@ -98,7 +97,6 @@ namespace UnityEngine
         internal readonly PropertyValues values = new PropertyValues();
 
         public void SetColor(int nameID, Color value) => values.colors[nameID] = value;
-        public Color GetColor(int nameID) => values.colors.TryGetValue(nameID, out Color c) ? c : default;
     }
 
     public class Texture : Object

@@ -12,7 +12,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) { if (call != null) listeners.Add(call); }
 
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 
         public void RemoveAllListeners() { listeners.Clear(); }
 

@@ -300,7 +300,7 @@ public class RunTests : GameTest
     }
 
     [Fact]
-    public void StatModifiersCombineBySourceAndType()
+    public void StatModifiersCombineByType()
     {
         var s = new HeroStats();
         s.SetBase(StatType.Attack, 30f);
@@ -313,9 +313,5 @@ public class RunTests : GameTest
         s.AddModifier(StatType.MaxHP, ModSource.Tree, ModType.Flat, 20f);
         Assert.Equal(35f * 1.2f * 1.2f * 1.5f, s.Value(StatType.Attack), 3);
         Assert.Equal(120f, s.Value(StatType.MaxHP));
-
-        s.ClearSource(ModSource.Tree);
-        Assert.Equal(35f * 1.5f, s.Value(StatType.Attack), 3);
-        Assert.Equal(100f, s.Value(StatType.MaxHP));
     }
 }
