@@ -31,16 +31,8 @@ public static class AnalyticsService
             ["time"] = DateTime.UtcNow.ToString("o"),
             ["properties"] = properties ?? new Dictionary<string, object>()
         };
-        try
-        {
-            File.AppendAllText(Path.Combine(Application.persistentDataPath, FileName),
-                JsonSerializer.Serialize(record, Json) + "\n");
-        }
-        catch (Exception e)
-        {
-            // A failed write loses the event, never the run.
-            Debug.LogWarning($"[Analytics] Could not queue '{name}': {e.Message}");
-        }
+        File.AppendAllText(Path.Combine(Application.persistentDataPath, FileName),
+            JsonSerializer.Serialize(record, Json) + "\n");
     }
 
     /// <summary>The bucket a duration falls in, <paramref name="step"/> seconds wide: 45 s at step 30 → "30-60".</summary>

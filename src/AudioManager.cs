@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -12,8 +11,6 @@ public static class AudioManager
     private const float SpawnHearingRange = 30f;
 
     private static AudioSource source;
-    // Missing clips are cached as null too, so an absent file is looked up once.
-    private static readonly Dictionary<string, AudioClip> clips = new Dictionary<string, AudioClip>();
 
     /// <summary>Button tap (added to every button's onClick).</summary>
     public static void UiClick() => Play("Audio/ui_click", 1f);
@@ -37,11 +34,7 @@ public static class AudioManager
     private static void Play(string path, float volume)
     {
         if (!MetaState.Current.SoundsOn || volume <= 0f) return;
-        if (!clips.TryGetValue(path, out AudioClip clip))
-        {
-            clip = Resources.Load<AudioClip>(path);
-            clips[path] = clip;
-        }
+        AudioClip clip = Resources.Load<AudioClip>(path);
         if (clip == null) return;
 
         if (source == null)
