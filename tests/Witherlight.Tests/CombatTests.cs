@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -113,6 +114,37 @@ public class CombatTests : GameTest
         {
             EventBus.Unsubscribe(onHit);
             EventBus.Unsubscribe(onDied);
+        }
+    }
+
+    [Fact]
+    public void ReflectThrowsPartOfAHitBackAndACounterParryStrikes()
+    {
+        Boot("Game");
+        RunContext ctx = Ctx;
+        Find<EnemySpawner>().enabled = false;
+        Enemy attacker = SpawnNearHero(new Vector3(5f, 0f, 0f), config: StillConfig(100f));
+        var tree = Resources.Load<SkillTree>("SkillTree");
+        var dealt = new List<float>();
+        Action<HeroDealtDamage> onDealt = e => dealt.Add(e.Amount);
+        EventBus.Subscribe(onDealt);
+        try
+        {
+            ctx.Skills.Apply(tree.Nodes.First(n => n.Id == "reflect"), RunSkillSource.Debug);
+            ctx.Health.TakeHit(10f, attacker);
+            Assert.Equal(93f, ctx.Health.CurrentHP, 3);        // 30% went back to the attacker
+            Assert.Equal(3f, dealt[0], 3);
+
+            Run(0.4f);
+            ctx.Stats.AddModifier(StatType.ParryChance, ModSource.Tree, ModType.Flat, 1f);
+            ctx.Skills.Apply(tree.Nodes.First(n => n.Id == "counter"), RunSkillSource.Debug);
+            ctx.Health.TakeHit(10f, attacker);
+            Assert.Equal(93f, ctx.Health.CurrentHP, 3);        // parried
+            Assert.Equal(30f, dealt[1], 3);                    // the counter strikes for Attack
+        }
+        finally
+        {
+            EventBus.Unsubscribe(onDealt);
         }
     }
 

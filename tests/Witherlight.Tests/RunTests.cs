@@ -55,7 +55,8 @@ public class RunTests : GameTest
         s.active = true;
         s.radius = 4.2f; s.decayPerSecond = 0.05f; s.lightDecayArmed = true;
         s.hp = 63f; s.level = 3; s.xpIntoLevel = 1; s.xpForNextLevel = 8;
-        s.wave = 2; s.wavesCompleted = 1; s.kills = 7; s.survivalTime = 40f;
+        s.wave = 2; s.wavesCompleted = 1; s.kills = 7; s.survivalTime = 40f; s.timeInDark = 6f;
+        s.chestsNear = 2; s.chestsMid = 1; s.chestsFar = 1;
         s.heroX = 1f; s.heroZ = 2f;
         s.nodeIds.AddRange(new[] { "attack_up", "max_hp_up" });
         s.nodeRanks.AddRange(new[] { 2, 1 });
@@ -72,6 +73,10 @@ public class RunTests : GameTest
         Assert.Equal(LightController.TidePhase.Decaying, ctx.Light.CurrentTidePhase);
         Assert.Equal(3, ctx.Progress.Level);
         Assert.Equal(1, ctx.Progress.XpIntoLevel);
+        Assert.Equal(8, ctx.Progress.XpForNextLevel);
+        Assert.InRange(ctx.Tracker.SurvivalTime, 40f, 40.2f);
+        Assert.InRange(ctx.Tracker.TimeInDark, 6f, 6.2f);
+        Assert.Equal(new[] { 2, 1, 1 }, new[] { ctx.Tracker.ChestsNear, ctx.Tracker.ChestsMid, ctx.Tracker.ChestsFar });
         Assert.Equal(2, ctx.Tracker.Wave);
         Assert.Equal(1, ctx.Tracker.WavesCompleted);
         Assert.Equal(7, ctx.Tracker.Kills);

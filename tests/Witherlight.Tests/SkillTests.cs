@@ -109,4 +109,35 @@ public class SkillTests : GameTest
             EventBus.Unsubscribe(onUpgrade);
         }
     }
+
+    [Fact]
+    public void KillBurstHitsNeighboursAndLifestealHealsFromDamageDealt()
+    {
+        Boot("Game");
+        RunContext ctx = Ctx;
+        Find<EnemySpawner>().enabled = false;
+        var still = ScriptableObject.CreateInstance<EnemyConfig>();
+        JsonUtility.FromJsonOverwrite("{\"maxHP\":100,\"speed\":0,\"xpReward\":0}", still);
+        Enemy victim = ctx.Enemies.Spawn(still, new Vector3(5f, 0f, 0f));
+        Enemy neighbour = ctx.Enemies.Spawn(still, new Vector3(6.5f, 0f, 0f));   // inside the burst's 2
+        ctx.Enemies.Spawn(still, new Vector3(9f, 0f, 0f));                        // outside it
+        ctx.Skills.Apply(Node("kill_burst"), RunSkillSource.Debug);
+        ctx.Skills.Apply(Node("lifesteal"), RunSkillSource.Debug);
+        var dealt = new List<float>();
+        Action<HeroDealtDamage> onDealt = e => dealt.Add(e.Amount);
+        EventBus.Subscribe(onDealt);
+        try
+        {
+            ctx.Health.TakeHit(50f, null);
+            victim.TakeDamage(100f);
+            Run(0.1f);
+            Assert.Equal(new[] { 100f, 10f }, dealt);                 // the kill, then the burst on one neighbour
+            Assert.False(neighbour.IsDead);
+            Assert.Equal(53.3f, ctx.Health.CurrentHP, 2);             // 3% of 110 dealt comes back
+        }
+        finally
+        {
+            EventBus.Unsubscribe(onDealt);
+        }
+    }
 }
