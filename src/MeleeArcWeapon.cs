@@ -128,6 +128,13 @@ public class MeleeArcWeapon : WeaponBehaviour
     private float initialArcRadius;
     private bool capturedInitial;
     private void Awake() { CaptureInitial(); }
+
+    private void OnDestroy()
+    {
+        // The slash mesh and material are made at runtime, so they go with the weapon.
+        if (slashMesh != null) Destroy(slashMesh);
+        if (slashRenderer != null && slashRenderer.sharedMaterial != null) Destroy(slashRenderer.sharedMaterial);
+    }
     private void CaptureInitial()
     {
         if (capturedInitial) return;
@@ -460,10 +467,9 @@ public class MeleeArcWeapon : WeaponBehaviour
         // There is one slice per 4° of the swept part, clamped to 1..90. A full 120° sweep uses 30
         // slices, and a 360° spin hits the cap of 90.
         int slices = Mathf.Clamp(Mathf.CeilToInt(Mathf.Abs(currentEnd - start) / 4f), 1, 90);
-        // The mesh child is scaled by the inverse hero scale, so world height is converted to
-        // local units. The crescent stays at slashGroundHeight above y = 0 whatever the hero's
-        // height or scale.
-        float groundLocal = (slashGroundHeight - transform.position.y) * InvHeroScale().y;
+        // The mesh child is scaled by the inverse hero scale, so its local units are world units.
+        // The crescent stays at slashGroundHeight above y = 0 whatever the hero's height or scale.
+        float groundLocal = slashGroundHeight - transform.position.y;
         int baseVert = slashVerts.Count;
 
         for (int i = 0; i <= slices; i++)

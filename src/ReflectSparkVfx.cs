@@ -98,7 +98,7 @@ public static class ReflectSparkVfx
         pr.renderMode = ParticleSystemRenderMode.Billboard;
         pr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         pr.receiveShadows = false;
-        mat = BuildMaterial();
+        if (mat == null) mat = BuildMaterial();
         if (mat != null) pr.sharedMaterial = mat;
     }
 

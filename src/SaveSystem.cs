@@ -206,8 +206,12 @@ public class SaveSystem : MonoBehaviour
 
         try
         {
-            // Overwrites the file directly; a failed write is only logged and the game carries on.
-            File.WriteAllText(FilePath, JsonUtility.ToJson(data));
+            // Written to a temporary file and then swapped in, so a kill or a full disk mid-write
+            // leaves the previous save whole; a failed write is only logged and the game carries on.
+            string tempPath = FilePath + ".tmp";
+            File.WriteAllText(tempPath, JsonUtility.ToJson(data));
+            if (File.Exists(FilePath)) File.Replace(tempPath, FilePath, null);
+            else File.Move(tempPath, FilePath);
         }
         catch (System.Exception ex)
         {

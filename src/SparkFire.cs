@@ -26,12 +26,12 @@ public static class SparkFire
 
         var ps = go.AddComponent<ParticleSystem>();
         // Stop right after AddComponent so the system is idle before it is configured; playOnAwake
-        // only matters once the object is re-enabled, and the spark decides when it plays.
+        // is off, so re-enabling the object does not start it and the spark decides when it plays.
         ps.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
 
         var main = ps.main;
         main.loop = true;
-        main.playOnAwake = true;
+        main.playOnAwake = false;
         main.simulationSpace = ParticleSystemSimulationSpace.Local; // the flame rides the spark
         main.scalingMode = ParticleSystemScalingMode.Hierarchy;     // follows the spark's shrinking scale
         main.startLifetime = new ParticleSystem.MinMaxCurve(0.4f, 0.7f);
@@ -131,7 +131,7 @@ public static class SparkFire
         // an Opaque RenderType/queue, so the alpha gradient is ignored and particles render as
         // opaque squares depth-testing against the ash floor.
         if (sharedMat.HasProperty("_Surface")) sharedMat.SetFloat("_Surface", 1f);       // Transparent
-        if (sharedMat.HasProperty("_Blend")) sharedMat.SetFloat("_Blend", 1f);           // Additive
+        if (sharedMat.HasProperty("_Blend")) sharedMat.SetFloat("_Blend", 2f);           // Additive
         sharedMat.SetOverrideTag("RenderType", "Transparent");
         // The blend factors are set on every path, not only when the property exists: SrcAlpha and
         // One add the colour weighted by alpha, which gives the additive glow.

@@ -34,9 +34,14 @@ public class ThornsAuraEffect : RunEffect
 
     public override void Deactivate()
     {
-        // Only the visual is torn down; the damage loop runs from Tick, so there is nothing to
-        // unhook.
-        if (visual != null) Object.Destroy(visual);
+        // Only the visual is torn down, with the disc mesh and material made for it; the damage
+        // loop runs from Tick, so there is nothing to unhook.
+        if (visual != null)
+        {
+            Object.Destroy(visual.GetComponent<MeshFilter>().sharedMesh);
+            if (ringRenderer.sharedMaterial != null) Object.Destroy(ringRenderer.sharedMaterial);
+            Object.Destroy(visual);
+        }
         visual = null;
         ringRenderer = null;
     }
