@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The difficulty layer (step 12) — encounters, not numbers. Advances its own run clock
+/// The difficulty layer — encounters, not numbers. Advances its own run clock
 /// and, from it, composes the pressures handed to the enemy spawner: the type mix
 /// (pick weights for Normal / Fast / Tank, unlocked on a schedule), the threat-mass
 /// floor (warm-up, linear growth, then t² acceleration, capped) and the rank
@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class DifficultyDirector : MonoBehaviour
 {
-    [Header("Enemy types (base configs — enhanced variants come from the config itself, step 12)")]
+    [Header("Enemy types (base configs — enhanced variants come from the config itself)")]
     [SerializeField] EnemyConfig normalConfig;
     [SerializeField] EnemyConfig fastConfig;
     [SerializeField] EnemyConfig tankConfig;
@@ -34,7 +34,7 @@ public class DifficultyDirector : MonoBehaviour
     [Tooltip("Cap so a dangerous type's pick weight can't run away.")]
     [SerializeField] float maxTypeWeight = 4f;
 
-    [Header("Darkness events — STEPPED (invariant #9: change the number, not smooth)")]
+    [Header("Darkness events — STEPPED (change the number, not smooth)")]
     [Tooltip("Run times (s) at which decay is multiplied by darkDecayMult. These steps are " +
              "what makes a no-fuel run unsustainable: kill-spark income alone holds the fire " +
              "only until the ratcheted decay overtakes it (~3rd minute), after which the " +

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The shared grunt shell every enemy type wears (design §2.5/§3.6): one planar
-/// chaser, MASS-based SOFT separation (invariant #5), one contact hit per interval
+/// The shared grunt shell every enemy type wears: one planar
+/// chaser, MASS-based SOFT separation, one contact hit per interval
 /// while in range. Types differ ONLY by EnemyConfig values — speed/HP/damage/mass/
 /// size/tint.
 ///
@@ -30,7 +30,7 @@ public class Enemy : MonoBehaviour
              "footprint); this value is only the fallback if no collider exists.")]
     [SerializeField] float heroBodyRadius = 0.5f;
 
-    [Header("Separation (soft, invariant #5)")]
+    [Header("Separation (soft)")]
     [Tooltip("Neighbours within this planar radius are considered for separation, AT UNIT " +
              "SCALE. The effective query radius grows with the body (see Tick) — a fixed " +
              "radius smaller than two bodies' desired spacing would blind big enemies to " +
@@ -95,7 +95,7 @@ public class Enemy : MonoBehaviour
     [Tooltip("Extra slack added to (bodyRadius + heroBodyRadius) so the ring distance still deals contact damage.")]
     [SerializeField] float contactPadding = 0.15f;
 
-    [Tooltip("Seconds between DISCRETE contact hits (step 27). Hit damage = ContactDamage × this " +
+    [Tooltip("Seconds between DISCRETE contact hits. Hit damage = ContactDamage × this " +
              "interval, so the average DPS is unchanged vs the old per-frame DoT — but each hit " +
              "is a real event the hero can parry/counter/reflect.")]
     [SerializeField] float attackInterval = 0.8f;
@@ -260,7 +260,7 @@ public class Enemy : MonoBehaviour
         // Uses the position after this frame's move.
         bool inContact = heroHealth != null && (heroPos - newPos).sqrMagnitude <= contactRangeXZ * contactRangeXZ;
 
-        // Discrete contact (step 27): while in contact, tick attackTimer DOWN every frame and deal a real
+        // Discrete contact: while in contact, tick attackTimer DOWN every frame and deal a real
         // TakeHit each time it wraps — TakeHit's own invulnerability window decides whether the hit
         // actually lands. The per-hit damage is ContactDamage × attackInterval, so the average DPS
         // matches the old per-frame accumulator.

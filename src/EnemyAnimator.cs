@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Drives a type's character model from its actual movement (step 29): the Animator's <c>Speed</c> float tracks the
+/// Drives a type's character model from its actual movement: the Animator's <c>Speed</c> float tracks the
 /// enemy's planar travel speed, so the authored walk cycle plays FASTER for a fast type, slower for a tank, and
 /// freezes while one stands still. Each discrete contact attack (the enemy's <c>Attacked</c> event) fires the
 /// Animator's <c>Attack</c> trigger once.

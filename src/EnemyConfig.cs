@@ -15,10 +15,10 @@ public class EnemyConfig : ScriptableObject
     [Tooltip("Damage per second dealt to the hero while in contact.")]
     [SerializeField] private float contactDamage = 10f;
 
-    [Tooltip("Threat weight: how much this type counts toward the field's 'threat mass' (step 11). The spawner tops up until the live sum reaches its minimum. A tank counts for several.")]
+    [Tooltip("Threat weight: how much this type counts toward the field's 'threat mass'. The spawner tops up until the live sum reaches its minimum. A tank counts for several.")]
     [SerializeField] private float spawnWeight = 1f;
 
-    [Tooltip("XP granted when this type dies (step 7). Stronger types are worth more — a tank pays out several times a normal. RunProgress reads it off the EnemyDied signal and scales it by the meta XP bonus. Kept ≥0; the leveling curve is authored in these XP units.")]
+    [Tooltip("XP granted when this type dies. Stronger types are worth more — a tank pays out several times a normal. RunProgress reads it off the EnemyDied signal and scales it by the meta XP bonus. Kept ≥0; the leveling curve is authored in these XP units.")]
     [SerializeField] private float xpReward = 1f;
 
     /// <summary>
@@ -27,7 +27,7 @@ public class EnemyConfig : ScriptableObject
     /// </summary>
     public float XpReward => Mathf.Max(0f, xpReward);
 
-    [Header("Separation (step 11)")]
+    [Header("Separation")]
     [Tooltip("Physical mass in the soft separation force. Heavier enemies (tanks) push lighter ones aside and barely get pushed themselves — they plough through the crowd.")]
     [SerializeField] private float mass = 1f;
 
@@ -41,7 +41,7 @@ public class EnemyConfig : ScriptableObject
     [Tooltip("The Enemy prefab carrying THIS type's character model (its own mesh/rig/animations). The EnemyManager pools per prefab, so each type spawns its own model. Leave null to fall back to the manager's default Enemy prefab (that's how the Normal type reuses the base prefab).")]
     [SerializeField] private Enemy modelPrefab;
 
-    [Header("Rank / enhanced tier (step 12)")]
+    [Header("Rank / enhanced tier")]
     [Tooltip("The enhanced (\"+\") variant of this type — a SEPARATE config asset with higher base hp/contactDamage and a distinct look. After TierUpTime the spawner mixes this in ALONGSIDE the base (the base never disappears). Leave null for an already-enhanced config.")]
     [SerializeField] private EnemyConfig enhancedVariant;
 

@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Step 11 — "the face burns away" death effect.
+/// "The face burns away" death effect.
 ///
-/// SCENE setup (manual — cannot author .unity YAML): on ONE always-active object
+/// Scene setup: on ONE always-active object
 /// (e.g. the PersistentEventBus):
 /// 1. Add a ParticleSystem configured for rising embers (Shape = Sphere with a
 ///    tiny radius, Start Color = additive orange/red, Gravity Modifier slightly

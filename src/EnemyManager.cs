@@ -3,11 +3,10 @@ using UnityEngine;
 using UnityEngine.Pool;
 
 /// <summary>
-/// Step 11 — the enemy pool. The SINGLE implementation of <see cref="INeighborQuery"/>:
+/// The enemy pool. The SINGLE implementation of <see cref="INeighborQuery"/>:
 /// hands the spatial query to enemies as their ctx's Enemies.
 ///
-/// SCENE setup
-/// (manual — cannot author .unity YAML): create one empty GameObject, e.g.
+/// Scene setup: create one empty GameObject, e.g.
 /// "EnemyManager". Add this component and drag the Enemy
 /// prefab (Scripts/Combat/Enemies/) into Enemy Prefab. EnemySpawner acquires
 /// enemies through Spawn(); dead or far-away enemies are returned to their pool
@@ -50,7 +49,7 @@ public class EnemyManager : MonoBehaviour, INeighborQuery
     public int AliveCount => alive.Count;
 
     /// <summary>Sum of <see cref="EnemyConfig.SpawnWeight"/> over live enemies —
-    /// the "threat mass" the spawn floor (step 11) keeps above a minimum.</summary>
+    /// the "threat mass" the spawn floor keeps above a minimum.</summary>
     public float AliveThreatMass
     {
         get
@@ -158,7 +157,7 @@ public class EnemyManager : MonoBehaviour, INeighborQuery
 
     /// <summary>
     /// Acquire an enemy for <paramref name="cfg"/> and place it. <paramref name="statMult"/>
-    /// (step 12) is the runtime rank multiplier handed to Enemy.Init; the SO is
+    /// is the runtime rank multiplier handed to Enemy.Init; the SO is
     /// never modified.
     /// </summary>
     public Enemy Spawn(EnemyConfig cfg, Vector3 worldPos, float statMult = 1f)

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Step 11 — "the horde never stops".
+/// "The horde never stops".
 ///
 /// Once the light enters <see cref="LightController.TidePhase.Decaying"/>,
 /// enemies emerge from the dark around the light at a growing rate. Difficulty
@@ -11,14 +11,14 @@ using UnityEngine;
 /// cadence if needed — while it's below. Stepped, unbounded stat multipliers
 /// and enhanced variants do the escalating.
 ///
-/// SCENE setup (manual — cannot author .unity YAML): create one empty
+/// Scene setup: create one empty
 /// GameObject, e.g. "EnemySpawner". Add this component and fill Configs with
 /// EnemyConfig assets; tune each type's maxHP/speed/contactDamage/spawnWeight.
 /// </summary>
 public class EnemySpawner : MonoBehaviour
 {
     [Header("What")]
-    [Tooltip("Enemy types available to spawn, picked equiprobably (step 11). Normal, Fast, Tank.")]
+    [Tooltip("Enemy types available to spawn, picked equiprobably. Normal, Fast, Tank.")]
     [SerializeField] private EnemyConfig[] configs;
 
     [Header("Where")]
@@ -38,7 +38,7 @@ public class EnemySpawner : MonoBehaviour
     [Tooltip("If no angle on the light-edge ring is off-screen (e.g. the lit area is smaller than the view), the ring is pushed outward by this many world units and angles are retried, until it clears the screen.")]
     [SerializeField] private float screenClearStep = 3f;
 
-    [Header("Threat floor (step 11)")]
+    [Header("Threat floor")]
     [Tooltip("Minimum total threat mass (sum of live enemies' SpawnWeight) kept on the field. When the field dips below this, extra enemies spawn out of cadence — several at once — until it passes.")]
     [SerializeField] private float minThreatMass = 4f;
 
@@ -79,14 +79,14 @@ public class EnemySpawner : MonoBehaviour
     [Tooltip("Each wave's threat floor eases 0→full over these first seconds of the wave, so the pack walks in front-to-back instead of appearing as one full ring around the hero at once.")]
     [SerializeField] private float waveRampSeconds = 6f;
 
-    [Header("Rank multiplier (step 12) — stepped, UNBOUNDED (no plateau)")]
+    [Header("Rank multiplier — stepped, UNBOUNDED (no plateau)")]
     [Tooltip("Every this many seconds the rank multiplier steps up by rankStepIncrement. The multiplier scales a spawned enemy's runtime hp & contactDamage (not speed) — the SO is never touched.")]
     [SerializeField] private float rankStepEverySeconds = 60f;
 
     [Tooltip("Multiplier growth per step (1.0 → 1.17 → 1.34 …). Keeps climbing forever, so there's no late plateau.")]
     [SerializeField] private float rankStepIncrement = 0.17f;
 
-    [Header("Enhanced tier mixing (step 12)")]
+    [Header("Enhanced tier mixing")]
     [Tooltip("Share of a type's spawns that use its enhanced (\"+\") variant the moment it unlocks (at the type's TierUpTime).")]
     [SerializeField] private float enhancedStartShare = 0.10f;
 
@@ -100,7 +100,7 @@ public class EnemySpawner : MonoBehaviour
     [SerializeField] private float tierUpTimeScale = 1f;
 
     [Header("Debug")]
-    [Tooltip("Debug only: log each spawn's type and rank multiplier (and enhanced picks) to the Console. Off in normal play; turn on to verify step-12 escalation.")]
+    [Tooltip("Debug only: log each spawn's type and rank multiplier (and enhanced picks) to the Console. Off in normal play; turn on to verify the rank escalation.")]
     [SerializeField] private bool debugLogRanks;
 
     private RunContext ctx;
@@ -134,12 +134,12 @@ public class EnemySpawner : MonoBehaviour
     // Wave 1 is the opening set.
     private int waveNumber;
 
-    // Weighted spawn pool (step 17). Null falls back to the inspector's configs.
+    // Weighted spawn pool. Null falls back to the inspector's configs.
     private EnemyConfig[] poolConfigs;
     private float[] poolWeights;
 
     /// <summary>The pressure floor: total threat mass (SpawnWeight sum) the
-    /// field is kept above (step 11).</summary>
+    /// field is kept above.</summary>
     public float MinThreatMass
     {
         get => minThreatMass;
@@ -156,8 +156,8 @@ public class EnemySpawner : MonoBehaviour
         set => rankMultBonus = value;
     }
 
-    /// <summary>Replace the spawn pool with a weighted set of configs (step
-    /// 17). Weights are matched to configs by index (see PickConfig).
+    /// <summary>Replace the spawn pool with a weighted set of configs.
+    /// Weights are matched to configs by index (see PickConfig).
     /// </summary>
     public void SetSpawnPool(EnemyConfig[] configs, float[] weights)
     {
@@ -229,7 +229,7 @@ public class EnemySpawner : MonoBehaviour
             timer = CurrentInterval();
         }
 
-        // Threat floor (step 11): keep total threat mass above the floor —
+        // Threat floor: keep total threat mass above the floor —
         // spawning extras off cadence while the field is short. After the
         // first-spawn delay so the pack always walks in, not pops in around
         // the hero at once. During a wave the floor EASES in (waveRampSeconds).
@@ -457,7 +457,7 @@ public class EnemySpawner : MonoBehaviour
         return mult + rankMultBonus;
     }
 
-    /// <summary>Weighted-pool pick (step 17): each pool entry is picked in
+    /// <summary>Weighted-pool pick: each pool entry is picked in
     /// proportion to its weight; null configs and non-positive weights are
     /// skipped. Falls back to the inspector's configs when no pool was set.
     /// </summary>

@@ -176,13 +176,13 @@ public class LightController : MonoBehaviour
         if (visualLight != null) visualLight.range = radius;
     }
 
-    // ------ Light = number (invariant #9) ------
-    [Header("Light = number (invariant #9)")]
+    // ------ Light = number ------
+    [Header("Light = number")]
     [Tooltip("The lit radius in 2D units. Source of truth — visual Light.range follows this.")]
     [SerializeField] private float radius = 5f;
 
-    // ------ Decay (step 3) ------
-    [Header("Decay (step 3)")]
+    // ------ Decay ------
+    [Header("Decay")]
     [Tooltip("FRACTION of the CURRENT radius lost per second while the darkness is ADVANCING (a wave) — " +
              "0.04 = 4%/s. Proportional on purpose: a big fire burns fuel faster, so kill-spark " +
              "income can't compound the circle into the stratosphere, and a small fire fades " +
@@ -190,7 +190,7 @@ public class LightController : MonoBehaviour
              "are what push above it.")]
     [SerializeField] private float decayPerSecond = 0.04f;
 
-    // ------ Tide: wave / rest breathing (step 5d) ------
+    // ------ Tide: wave / rest breathing ------
     [Header("Tide — breathing cycle (wave = advance, rest = recede)")]
     [Tooltip("While the darkness is RECEDING (the rest window between waves) the radius does NOT decay " +
              "and instead recovers at this rate — the campfire catches its breath after the field is " +
@@ -198,7 +198,7 @@ public class LightController : MonoBehaviour
              "overgrows (fuel collects can still push past it). 0 = rest just halts decay with no recovery.")]
     [SerializeField] private float restRegrowPerSecond = 0.18f;
 
-    [Header("Wave-clear reward — a stronger wave feeds the fire more (invariant #9)")]
+    [Header("Wave-clear reward — a stronger wave feeds the fire more")]
     [Tooltip("On CLEARING a wave the campfire flares: its radius gains this FRACTION of the current " +
              "radius. 0 disables the wave-clear light gift.")]
     [SerializeField] private float waveClearLightPercent = 0.06f;

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// Close-range frontal ARC sweep (step 15), pulsing on a fixed `cooldown` cadence. It damages
+/// Close-range frontal ARC sweep, pulsing on a fixed `cooldown` cadence. It damages
 /// only the hero's FORWARD sector: enemies inside it are filtered in-range then by the angle
 /// between the hero's facing and the direction to each enemy's planar position — `cosθ =
-/// dot(facing, toEnemy)/|toEnemy|` must be `>= cos(arcAngle/2)` (this is the step-15 in/out
-/// test). The arc's geometry (`arcAngle`, `arcRadius`) is OWNED by this component (invariant #3).
+/// dot(facing, toEnemy)/|toEnemy|` must be `>= cos(arcAngle/2)` (this is the in/out
+/// test). The arc's geometry (`arcAngle`, `arcRadius`) is OWNED by this component.
 /// The centre is the hero's centre, pushed `forwardOffset` ahead along the facing. Facing comes
 /// from the transform, falling back to `HeroMovement`'s facing.
 /// `Swing()` rolls the two MELEE reactive procs based on this RUN's picked skills and tells
@@ -21,7 +21,7 @@ public class MeleeArcWeapon : WeaponBehaviour
 {
     private HeroMovement movement;
     private float cdTimer;
-    [Header("Arc shape (owned by THIS weapon, invariant #3)")]
+    [Header("Arc shape (owned by THIS weapon)")]
     [Tooltip("Full opening angle of the frontal sector, degrees. Base 120; the 'Увеличение " +
              "угла атаки' node adds 20 per rank up to 180 — the attack animation follows in " +
              "the same 20° steps (Attack120..180).")]
@@ -39,7 +39,7 @@ public class MeleeArcWeapon : WeaponBehaviour
              "centre (the sector sweeps outward from the pivot); positive values push it in front.")]
     [SerializeField] private float forwardOffset;
 
-    [Header("Tree procs (step 27 — the proc CHANCE lives on the skill asset's reactiveAmount)")]
+    [Header("Tree procs (the proc CHANCE lives on the skill asset's reactiveAmount)")]
     [Tooltip("Seconds between the FIRST and SECOND hit of a 'Двойной замах' swing. Match it " +
              "to the gap between the DoubleAttack clip's two strike frames (~0.17s for the " +
              "24-frame clip).")]
@@ -219,7 +219,7 @@ public class MeleeArcWeapon : WeaponBehaviour
             Strike(false);
         }
 
-        // Tree melee burst (step 27): proc rates come from THIS RUN's picked skills.
+        // Tree melee burst: proc rates come from THIS RUN's picked skills.
         // The decision is fixed at swing time so the visual matches the gameplay.
         MeleeSwingKind kind = MeleeSwingKind.Normal;
         if (ctx.Skills != null)

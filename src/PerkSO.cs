@@ -31,7 +31,7 @@ public class PerkSO : ScriptableObject
     [SerializeField] private UnlockKind unlock = UnlockKind.Coins;
     [Tooltip("Price in ◇ when unlock = Coins.")]
     [SerializeField] private int coinPrice = 50;
-    [Tooltip("Achievement id that unlocks this perk when unlock = Achievement (step 26).")]
+    [Tooltip("Achievement id that unlocks this perk when unlock = Achievement.")]
     [SerializeField] private string achievementId = "";
 
     [Header("Effect (applied to the run's starting values)")]

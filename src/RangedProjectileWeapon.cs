@@ -4,12 +4,12 @@ using UnityEngine.Pool;
 
 // The Range / Projectile weapon: a small sphere primitive fired at the nearest enemy in range.
 //
-// Invariant #3 — the weapon owns its own shot. The range, projectile speed, cooldown and hit
+// The weapon owns its own shot. The range, projectile speed, cooldown and hit
 // radius below are THIS weapon's tunables, read only by this component. No context / tag / tree
 // level reaches in here to change how this weapon fires — only the two opt-in tree levers (Chain
 // Targets / Pierce Count) which SupportsWeaponParam declares it handles.
 //
-// Invariant #4 — every hit is routed through the shared ComputeDamage. Nothing branches per
+// Every hit is routed through the shared ComputeDamage. Nothing branches per
 // weapon inside the projectile.
 //
 // Pool policy: default capacity 32, max size 128. Projectiles are small tinted spheres without
@@ -20,7 +20,7 @@ public class RangedProjectileWeapon : WeaponBehaviour
     /// Shot tunables are read only by this component; the tree can change only chain and pierce,
     /// through TryApplyWeaponParam.
     /// </summary>
-    [Header("Shot shape (owned by THIS weapon, invariant #3)")]
+    [Header("Shot shape (owned by THIS weapon)")]
     [Tooltip("Projectile travel speed, units/sec.")]
     [SerializeField] private float projectileSpeed = 12f;
     [Tooltip("Firing/flight range in planar units. No target in range → no shot.")]
@@ -138,7 +138,7 @@ public class RangedProjectileWeapon : WeaponBehaviour
     }
 
     // Advances every in-flight shot, resolves the first enemy whose planar position lies within
-    // hitRadius of the shot (damaged via the shared formula — invariant #4), and recycles shots
+    // hitRadius of the shot (damaged via the shared formula), and recycles shots
     // that spent their pierce budget or ran out of flight range.
     // Iterated back to front so a same-frame hit + recycle never disturbs unvisited entries.
     private void TickProjectiles(float dt)

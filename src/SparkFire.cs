@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// The shared little flame that burns on every fallen ember (LightSpark).
 /// A few fire-coloured sparks drifting upward with a soft additive glow — the "small light" in the
-/// plan's melee-as-engine-of-light loop. Everything is built in code (shape + emission + colour
+/// melee-as-engine-of-light loop. Everything is built in code (shape + emission + colour
 /// over lifetime + a small additive soft-dot texture) so no VFX graph is required; one instance
 /// per ember, pooled together so we only pay for a particle system while ignition is live.
 /// </summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Loads the imported Spark/Elements cinérama-drop (ADR-0020: ONE minted ruby/light-source
+/// Loads the imported Spark/Elements cinérama-drop (ONE minted ruby/light-source
 /// marker for all loot — recolored pearl is renderer-side, NOT a second model) as a drop-in body
 /// for LightSpark, replacing the grey primitive sphere.
 ///

@@ -7,11 +7,11 @@ using UnityEngine.Pool;
 /// <see cref="LightSpark"/> at the kill site (planar slide onto the ground is the spark's
 /// own job), ticks active embers (drift, fade, magnet flight, collect), and feeds pickups
 /// straight into <see cref="LightController"/> — the fire is the only light source in the
-/// game, so a collected spark's worth IS new fire (invariant #9: never bypass the controller).
+/// game, so a collected spark's worth IS new fire (never bypass the controller).
 /// </summary>
 public class SparkSpawner : MonoBehaviour
 {
-    [Header("Worth (invariant #9: feeds LightController.radius)")]
+    [Header("Worth (feeds LightController.radius)")]
     [Tooltip("Radius a full, freshly-dropped spark is worth when collected immediately. Kept a TRICKLE on purpose: kills alone must not sustain the fire (kill counts accelerate over a run and would outrun any flat decay) — the real light income is the fuel run between waves.")]
     [SerializeField] float fullValue = 0.12f;
     [Tooltip("Seconds over which a spark's worth fades linearly from full to 0, then recycles.")]
@@ -102,7 +102,7 @@ public class SparkSpawner : MonoBehaviour
         Vector2 heroPlanar = ctx.Hero != null
             ? new Vector2(ctx.Hero.position.x, ctx.Hero.position.z)
             : Vector2.zero;
-        // Reads the same live magnet stat the player's Collector level drives (invariant #3).
+        // Reads the same live magnet stat the player's Collector level drives.
         float magnet = ctx.Stats != null ? ctx.Stats.Value(StatType.MagnetRadius) : 1.5f;
 
         // Iterate backwards because ReleaseAt removes from the list during the loop.
@@ -112,7 +112,7 @@ public class SparkSpawner : MonoBehaviour
             var result = spark.Tick(dt, heroPlanar, magnet, magnetSpeed, pickupRadius);
             if (result == LightSpark.TickResult.Collected)
             {
-                // LIGHT IS THE RESOURCE (invariant #9): a collect is fuel back in the fire.
+                // LIGHT IS THE RESOURCE: a collect is fuel back in the fire.
                 if (ctx.Light != null) ctx.Light.Radius += spark.CurrentValue;
                 AudioManager.Ignition(0.2f);
                 ReleaseAt(i);
@@ -132,9 +132,9 @@ public class SparkSpawner : MonoBehaviour
 
     // --- Pool callbacks ---
 
-    /// <summary>Instanced cinerama drop (imported Spark/Elements model, invariant #20 minted
+    /// <summary>Instanced cinerama drop (imported Spark/Elements model, minted
     /// asset) when its prefab carries the <c>spark</c> spec id in Resources; primitive sphere
-    /// fallback otherwise (ADR-0020: ONE marker for all loot, recolored pearl is renderer-side).
+    /// fallback otherwise (ONE marker for all loot, recolored pearl is renderer-side).
     /// The soft GLOW nucleus stays procedural in both paths = the UV-fog-hidden light marker.</summary>
     LightSpark CreateSpark()
     {

@@ -4,14 +4,14 @@ using UnityEngine;
 /// <summary>
 /// Sizeable full-color ember-tinted aura around the hero — non-contact, independent of combat.
 /// Each second it deals `skills.tree["thorns_aura"].amount` damage to every alive enemy within
-/// its radius. ADR-0008: keyed by ReactiveEffectKind (engine param in EnemyArchetype.ReactivePerk).
+/// its radius. Keyed by ReactiveEffectKind (engine param in EnemyArchetype.ReactivePerk).
 ///
 /// Damage loop: iterates ctx.Enemies.Alive per Tick — Deactivate is a pure visual teardown, no
-/// handler to unwire, nothing damages outside the run (invariants #11/#12).
+/// handler to unwire, nothing damages outside the run.
 /// </summary>
 public class ThornsAuraEffect : RunEffect
 {
-    /// <summary>Ember at ~0.35 alpha — the synergy pillar fire color (ADR-0010/0011), kept loose
+    /// <summary>Ember at ~0.35 alpha — the synergy pillar fire color, kept loose
     /// so the hero's coherent warm predator-light read stays intact.</summary>
     static readonly Color AuraColor = new Color(1f, 0.28f, 0.22f, 0.35f);
 
@@ -23,7 +23,7 @@ public class ThornsAuraEffect : RunEffect
     public override void Activate(RunContext context)
     {
         base.Activate(context);
-        // Radius has no tree line of its own, so it rides a secondary engine param (ADR-0012) on
+        // Radius has no tree line of its own, so it rides a secondary engine param on
         // the SAME node record — read via the generic leaf reader. 0/absent = default radius.
         float r = ctx != null && ctx.Skills != null
             ? ctx.Skills.AmountOfEffect2(ReactiveEffectKind.ThornsAura) : 0f;
@@ -50,7 +50,7 @@ public class ThornsAuraEffect : RunEffect
     {
         if (ctx == null || ctx.Enemies == null || ctx.Hero == null) return;
 
-        // Deliberately gentle per-frame visual pulse (plan: "optional"), only when present.
+        // Deliberately gentle per-frame visual pulse, only when present.
         if (ringRenderer != null)
         {
             pulse += dt;

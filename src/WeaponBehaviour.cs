@@ -4,16 +4,16 @@ using UnityEngine;
 /// Strategy for an equipped weapon. The two concrete strategies differ ONLY in delivery
 /// shape (melee arc / ranged projectile) — never in the damage layers below:
 /// finalDamage = Attack(=BaseHealth) * damageScale, times the dark multiplier for targets
-/// outside the light. Attack is the single universal damage scale (invariants #3/#9/#10);
+/// outside the light. Attack is the single universal damage scale;
 /// damageScale is just this weapon's relative power (Melee 1.0 = 30 at Attack 30,
-/// Ranged 0.4 = 12 — the plan's shipped 30/12 base split).
+/// Ranged 0.4 = 12 — the shipped 30/12 base split).
 /// </summary>
 public abstract class WeaponBehaviour : MonoBehaviour
 {
-    [Header("Damage (base lives in HeroStats.Attack — NOT here, invariant #3)")]
+    [Header("Damage (base lives in HeroStats.Attack — NOT here)")]
     [Tooltip("Relative power of THIS weapon (a shape parameter, not the base damage). " +
              "finalDamage = HeroStats.Value(Attack) * damageScale * darkMult. Melee 1.0 (=30 at Attack 30), " +
-             "Ranged 0.4 (=12) — the plan's 30/12 base split.")]
+             "Ranged 0.4 (=12) — the 30/12 base split.")]
     [SerializeField] protected float damageScale = 1f;
 
     protected RunContext ctx;
@@ -30,24 +30,24 @@ public abstract class WeaponBehaviour : MonoBehaviour
     /// <summary>Called when this weapon's slot (or the Use leg) stops being the hand. Base is a no-op
     /// — every persistent hand weapon (Melee sword, Ranged wand, Drill) runs off <see cref="Tick"/>
     /// alone — so only an effect that outlives being the hand overrides it (OrbitalWeapon
-    /// cleanup, invariant #12).</summary>
+    /// cleanup).</summary>
     public virtual void OnDeselected() { }
 
-    /// <summary>True only if this weapon delivers the given weapon parameter (invariant #24) — the
-    /// generic seam <c>WeaponParamApplyEffect</c> (ADR-0009) uses to target a weapon without naming
+    /// <summary>True only if this weapon delivers the given weapon parameter — the
+    /// generic seam <c>WeaponParamApplyEffect</c> uses to target a weapon without naming
     /// a concrete type. Array lifecycle (spawn/despawn by count cap, per DESIGN.md's Orbital
     /// decision) lives in the subclass that declares support.</summary>
     public virtual bool SupportsWeaponParam(WeaponParamType type) { return false; }
 
     /// <summary>Apply one row's <paramref name="amount"/> of a supported weapon parameter
-    /// (invariant #24) — a weapon re-reads its own live constants every Tick, so "applying" is
+    /// — a weapon re-reads its own live constants every Tick, so "applying" is
     /// just shifting them, immediately, per purchase. Returns false (and changes nothing) for any
     /// <paramref name="type"/> this weapon doesn't support — lets upgrade leaf logic run against
     /// every equipped weapon without ever crashing on a mismatch.</summary>
     public virtual bool TryApplyWeaponParam(WeaponParamType type, float amount) { return false; }
 
     /// <summary>finalDamage = Attack(=BaseHealth) * damageScale, times the dark multiplier
-    /// when the target stands outside the light (invariant #3).</summary>
+    /// when the target stands outside the light.</summary>
     protected float ComputeDamage(Vector3 targetWorldPos)
     {
         // This assumes Stats is non-null; unlike Light it has no guard.

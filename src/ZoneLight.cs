@@ -28,7 +28,7 @@ using UnityEngine;
 /// whenever the outer angle is ≥ ATAN(radius/height).
 /// </para>
 ///
-/// Pure view: reads <see cref="LightController.Radius"/> only (invariant #9); writes no gameplay
+/// Pure view: reads <see cref="LightController.Radius"/> only; writes no gameplay
 /// state and uses no physics (trigger domain intact).
 /// </summary>
 [RequireComponent(typeof(Light))]
