@@ -113,7 +113,6 @@ public class DarknessMotes : MonoBehaviour
                 continue;
             }
 
-            m.BaseX += 0f; // (base X is fixed; the sway is applied on top)
             Vector2 p = m.Rt.anchoredPosition;
             p.y += m.Rise * dt;
             // The wrap waits until the mote is a full size past the top edge, and it reappears a

@@ -37,7 +37,7 @@ public static class ParryVfx
             p.startSize = Random.Range(0.055f, 0.12f);
             // The colour is drawn from only the first 45% of the way from core to edge, so the
             // burst stays core-dominant.
-            p.startColor = (Color32)Color.Lerp(coreColor, edgeColor, Random.Range(0f, 0.45f));
+            p.startColor = Color.Lerp(coreColor, edgeColor, Random.Range(0f, 0.45f));
             ps.Emit(p, 1);
         }
     }

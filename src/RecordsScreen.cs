@@ -58,8 +58,7 @@ public class RecordsScreen
         }
         if (content != null && content.parent != null)
         {
-            Image port = content.parent.GetComponent<Image>();
-            ApplySliced(port, "ui_panel_frame");
+            ApplySliced(content.parent.GetComponent<Image>(), "ui_panel_frame");
             RectMask2D mask = content.parent.GetComponent<RectMask2D>();
             // Mask padding trims the visible area inside the frame sprite's border, so rows
             // scrolling under the frame are clipped at the inner edge.

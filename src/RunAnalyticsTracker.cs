@@ -170,8 +170,7 @@ public class RunAnalyticsTracker : IDisposable
         for (int i = 0; i < ids.Count; i++)
         {
             string id = ids[i];
-            int level = m.MetaSkillLevels[id];
-            result[id] = NamedLevel(id, level);
+            result[id] = NamedLevel(id, m.MetaSkillLevels[id]);
         }
         return result;
     }

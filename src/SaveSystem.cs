@@ -123,8 +123,7 @@ public class SaveSystem : MonoBehaviour
                 return;
             }
 
-            string json = File.ReadAllText(FilePath);
-            SaveData data = JsonUtility.FromJson<SaveData>(json);
+            SaveData data = JsonUtility.FromJson<SaveData>(File.ReadAllText(FilePath));
 
             if (data == null)
             {
