@@ -38,13 +38,13 @@ public class DebugHud : MonoBehaviour
         float hp = health != null ? health.CurrentHP : 0f;
         float maxHp = health != null ? health.MaxHP : 0f;
         float radius = ctx.Light != null ? ctx.Light.Radius : 0f;
-        string fuel = ctx.Progress != null
+        string levelLine = ctx.Progress != null
             ? $"\nlevel {ctx.Progress.Level}  XP {ctx.Progress.XpIntoLevel}/{ctx.Progress.XpForNextLevel}"
             : string.Empty;
 
         // The level line is appended only when progress exists, which is why the label is sized
         // for three lines.
-        label.text = $"HP {hp:0} / {maxHp:0}\nradius {radius:0.00}{fuel}";
+        label.text = $"HP {hp:0} / {maxHp:0}\nradius {radius:0.00}{levelLine}";
     }
 
     private void BuildUI()

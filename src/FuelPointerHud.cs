@@ -69,7 +69,7 @@ public class FuelPointerHud : MonoBehaviour
         Vector2 screenCenter = new Vector2(Screen.width, Screen.height) * 0.5f;
         // This is the camera's position, not the hero's, so the distance is measured from the
         // camera on the XZ plane.
-        Vector2 heroFlat = new Vector2(cam.transform.position.x, cam.transform.position.z);
+        Vector2 camFlat = new Vector2(cam.transform.position.x, cam.transform.position.z);
 
         for (int p = 0; p < pins.Count; p++)
         {
@@ -98,28 +98,28 @@ public class FuelPointerHud : MonoBehaviour
 
             // Direction from screen center toward the chest's screen position, mirrored when it
             // projects from behind the camera.
-            Vector2 target2 = new Vector2(sp.x, sp.y) - screenCenter;
+            Vector2 toChest = new Vector2(sp.x, sp.y) - screenCenter;
             if (behind)
             {
                 // A point behind the camera projects mirrored through the centre, so the vector is
                 // flipped to point the right way.
-                target2 = -target2;
+                toChest = -toChest;
             }
-            if (target2.sqrMagnitude < 0.0001f)
+            if (toChest.sqrMagnitude < 0.0001f)
             {
                 // A chest projecting exactly onto the centre would have no direction, so straight
                 // up is used instead.
-                target2 = Vector2.up;
+                toChest = Vector2.up;
             }
 
-            float dist = Vector2.Distance(heroFlat, new Vector2(pos.x, pos.z));
+            float dist = Vector2.Distance(camFlat, new Vector2(pos.x, pos.z));
 
             PointerPinKit.Pin pin = pins[p];
             pin.group.gameObject.SetActive(true);
             pin.icon.sprite = PointerPinKit.ChestFor(f.PointerColor);
             pin.group.anchoredPosition = PointerPinKit.EdgePosition(
-                canvas, target2, dist, edgeMargin, topInsetRef);
-            PointerPinKit.Aim(pin, target2, dist);
+                canvas, toChest, dist, edgeMargin, topInsetRef);
+            PointerPinKit.Aim(pin, toChest, dist);
         }
     }
 

@@ -51,7 +51,7 @@ public class MenuFlow : MonoBehaviour
     private GameObject loadingPanel; private Text loadingLabel; private LightController loaderFire;
     private GameObject continueButton;
 
-    private int heroIndex; private Text heroNameLabel, heroStyleLabel; private Image heroPortraitTint; private GameObject heroLockOverlay, heroStartButton;
+    private int heroIndex; private Text heroNameLabel, heroStyleLabel; private Image heroPortraitPlate; private GameObject heroLockOverlay, heroStartButton;
     private HeroCombat.WeaponClass selectedClass;
 
     // ---------- Lifecycle ----------
@@ -167,8 +167,8 @@ public class MenuFlow : MonoBehaviour
             Sprite frameSp = Resources.Load<Sprite>("Icons/UI/ui_panel_frame");
             if (frameSp != null)
             {
-                Image pub = portrait.GetComponent<Image>();
-                if (pub != null) { pub.sprite = frameSp; pub.type = Image.Type.Sliced; pub.fillCenter = true; }
+                Image plate = portrait.GetComponent<Image>();
+                if (plate != null) { plate.sprite = frameSp; plate.type = Image.Type.Sliced; plate.fillCenter = true; }
                 GameObject frame = new GameObject("HeroFrame", typeof(RectTransform), typeof(Image));
                 frame.transform.SetParent(portrait, false);
                 RectTransform fr = (RectTransform)frame.transform; fr.anchorMin = Vector2.zero; fr.anchorMax = Vector2.one; fr.offsetMin = fr.offsetMax = Vector2.zero;
@@ -267,8 +267,8 @@ public class MenuFlow : MonoBehaviour
         if (heroNameLabel != null)  heroNameLabel.text = e.Name;
         if (heroStyleLabel != null) heroStyleLabel.text = e.Style;
         // The plate's own Image stays white, and the locked tint goes only on the HeroImage child.
-        if (heroPortraitTint != null) heroPortraitTint.color = Color.white;     // base frame stays neutral…
-        ApplyHeroPortrait(heroPortraitTint != null ? heroPortraitTint.transform : null, e.PortraitRes, e.Locked); // …sprite image over it (the shared plate helper)
+        if (heroPortraitPlate != null) heroPortraitPlate.color = Color.white;     // base frame stays neutral…
+        ApplyHeroPortrait(heroPortraitPlate != null ? heroPortraitPlate.transform : null, e.PortraitRes, e.Locked); // …sprite image over it (the shared plate helper)
         if (heroLockOverlay != null)  heroLockOverlay.SetActive(e.Locked);
         // START is disabled and greyed out while the shown hero is locked.
         if (heroStartButton != null)
@@ -363,7 +363,7 @@ public class MenuFlow : MonoBehaviour
         Transform portrait = MenuUiKit.FindDeep(heroSelectPanel.transform, "Portrait");
         if (portrait != null)
         {
-            heroPortraitTint  = portrait.GetComponent<Image>();
+            heroPortraitPlate = portrait.GetComponent<Image>();
             heroLockOverlay   = MenuUiKit.FindDeep(portrait, "LockBadge")?.gameObject;
             UiIcons.Apply(heroLockOverlay, "ui_lock", 10f);   // pixel-art lock badge over the placeholder
         }

@@ -54,7 +54,7 @@ public class ResultOverlay : MonoBehaviour
     void OnEnable()  => EventBus.Subscribe<HeroDied>(OnHeroDied);
     void OnDisable() => EventBus.Unsubscribe<HeroDied>(OnHeroDied);
 
-    void OnHeroDied(HeroDied a)
+    void OnHeroDied(HeroDied e)
     {
         // Freeze the world NOW — synchronously, before anything else runs. Enemies, timers
         // and shots all run off timeScale, so setting it here holds from this frame on.

@@ -58,15 +58,15 @@ public class ThornsAuraEffect : RunEffect
             SetAlpha(0.3f + 0.12f * Mathf.Sin(pulse * 4f));
         }
 
-        float percent = ctx.Skills != null
+        float damagePerSecond = ctx.Skills != null
             ? ctx.Skills.AmountOfEffect(ReactiveEffectKind.ThornsAura) : 0f;
 
-        Vector3 hp3 = ctx.Hero.position;
-        Vector2 hp = new Vector2(hp3.x, hp3.z);
+        Vector3 heroPos = ctx.Hero.position;
+        Vector2 heroPlanar = new Vector2(heroPos.x, heroPos.z);
         float rSq = radius * radius; // planar squared — same gameplay-is-planar rule as TargetUtil
         // Damage is scaled by the frame time, so amount is damage per second; at 10 and dt 0.016
         // each enemy takes 0.16 this frame.
-        float perSecond = percent * dt;
+        float frameDamage = damagePerSecond * dt;
         IReadOnlyList<Enemy> alive = ctx.Enemies.Alive;
         for (int i = 0; i < alive.Count; i++)
         {
@@ -74,8 +74,8 @@ public class ThornsAuraEffect : RunEffect
             if (e == null || e.IsDead) continue;
             // The comparison is on squared planar distance, so height is ignored and no square
             // root is taken.
-            if ((e.PlanarPos - hp).sqrMagnitude > rSq) continue;
-            e.TakeDamage(perSecond);
+            if ((e.PlanarPos - heroPlanar).sqrMagnitude > rSq) continue;
+            e.TakeDamage(frameDamage);
         }
     }
 
