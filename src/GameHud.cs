@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-/// <summary>The run's one-layer HUD. Bars read the <see cref="RunContext"/> directly (heat = <see cref="EnemyHealth"/>
-/// fraction; XP = <see cref="PlayerProgression"/>). Missing bar references are skipped rather than shown as stubs.</summary>
+/// <summary>The run's one-layer HUD. Bars read the <see cref="RunContext"/> directly (heat = <see cref="HeroHealth"/>
+/// fraction; XP = <see cref="RunProgress"/>). Missing bar references are skipped rather than shown as stubs.</summary>
 public class GameHud : MonoBehaviour
 {
     /// <summary>

@@ -21,7 +21,7 @@ public static class SparkModel
     {
         // A null result isn't cached as a miss, so every call retries the load until the asset
         // exists.
-        if (prefab == null) prefab = Resources.Load<GameObject>(ResourcePath); // cached once
+        if (prefab == null) prefab = Resources.Load<GameObject>(ResourcePath); // cached once found
         if (prefab == null) return null;
         // worldPositionStays false keeps the prefab's own local pose under the parent.
         return Object.Instantiate(prefab, parent, false);
